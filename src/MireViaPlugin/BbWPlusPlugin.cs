@@ -37,6 +37,7 @@ public class WordPlugin : APlugin
 		PushbuttonPub.log.Open("PbPlusWord.log", BrandManager.SubProductWord + " v" + PushbuttonPub.GetVersion() + " dll:" + this.Version(), PushbuttonPub.GetSerialNumber(this.ProductCodes));
 		s_oBbMsgBox = new BBMsgBox("Mirilix.MireVia.Properties.Resources", Assembly.GetExecutingAssembly(), this.GetHelpFile(), PushbuttonPub.APP_NAME, PushbuttonPub.log);
 		this.page_position = new ArrayList();
+		this.m_oGlobalConversionSettings = new WordConversionSettings();
     }
     public DialogResult ShowMessage(string sRes)
     {
@@ -85,7 +86,7 @@ public class WordPlugin : APlugin
 				{
 					return false;
 				}
-				if ((document.WordDocument().ProtectionType != WdProtectionType.wdAllowOnlyRevisions) && (document.WordDocument().ProtectionType != WdProtectionType.wdNoProtection))
+				if ((document.WordDocument.ProtectionType != WdProtectionType.wdAllowOnlyRevisions) && (document.WordDocument.ProtectionType != WdProtectionType.wdNoProtection))
 				{
 					this.ShowMessage("MSG_ERR_PROTECTED_DOCUMENT");
 					return false;
@@ -94,7 +95,7 @@ public class WordPlugin : APlugin
 				{
 					if (document != null)
 					{
-						_Document document2 = document.WordDocument();
+						_Document document2 = document.WordDocument;
 						WdViewType type = document2.ActiveWindow.View.Type;
 						try
 						{
@@ -183,7 +184,7 @@ public class WordPlugin : APlugin
 								base.OnSaveAsBeginStub(outputPath);
 								PushbuttonPub.log.Log(null, "PLUGIN STARTING OUTPUT FILE: " + outputPath);
 								document2.ActiveWindow.View.Type = WdViewType.wdPrintView;
-								FormProgress progress = FormProgress.ProgressShow(new WinWrapper(pHwnd), new WaitCallback(this.ProcessPlotSheets), Resources.ProgressPlotMessage());
+								FormProgress progress = FormProgress.ProgressShow(new WinWrapper(pHwnd), new WaitCallback(this.ProcessPlotSheets), Resources.ProgressPlotMessage);
 								if (progress.Result < 0)
 								{
 									PushbuttonPub.log.Err(null, "PlotLayoutToPubDoc Failure Code: " + progress.Result.ToString(), null);
@@ -322,6 +323,15 @@ public class WordPlugin : APlugin
 		return false;
 	}
 
+	public override bool Initialize(object pNativeApp)
+	{
+		this.m_oApp = (Microsoft.Office.Interop.Word.Application) pNativeApp;
+		this.m_oApp.NewDocument += new ApplicationEvents4_NewDocumentEventHandler(this.HandleDocNew);
+		this.m_oApp.DocumentOpen += new ApplicationEvents4_DocumentOpenEventHandler(this.HandleDocOpen);
+		this.m_oApp.DocumentBeforeSave += new ApplicationEvents4_DocumentBeforeSaveEventHandler(this.HandleDocSave);
+		return true;
+	}
+
 	public override void QuitApp()
 	{
 		try
@@ -387,7 +397,7 @@ public class WordPlugin : APlugin
 
 	public override string Version()
 	{
-		string str = Resources.NoVersionMessage();
+		string str = Resources.NoVersionMessage;
 		try
 		{
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();

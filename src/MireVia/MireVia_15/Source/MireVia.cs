@@ -368,7 +368,7 @@ public class WordNativeDoc : ANativeDoc
 				
 				if (pXw != null)
 				{
-					foreach (string pSheetName in oRanges.GetSheetNames())
+					foreach (string pSheetName in oRanges.PageNames)
 					{
 						// #397 - special characters in sheet name break Revu parser
 						pXw.WriteStartElement("DrawingInfo");

@@ -107,7 +107,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
             mMedias = PushbuttonPub.GetPrinterForms();
             Set("Medias", mMedias);
 
-            measurementUnit = wordDoc.WordDocument().Application.Options.MeasurementUnit;
+            measurementUnit = wordDoc.WordDocument.Application.Options.MeasurementUnit;
 
             switch (measurementUnit)
             {
@@ -360,7 +360,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
 
         try
         {
-            oDoc = pNativeDoc.WordDocument();
+            oDoc = pNativeDoc.WordDocument;
             if (pZoom >= 1 &&
                 pZoom <= oDoc.Sections.Count &&
                 oDoc.Sections.Count != 1)
@@ -607,7 +607,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// </summary>
     internal bool IsPageSizeChanged(WordNativeDoc pNativeDoc, int pZoom)
     {
-        Word._Document oDoc = pNativeDoc.WordDocument();
+        Word._Document oDoc = pNativeDoc.WordDocument;
         int nPaperScaleType = GetInt("PaperScaleType");
         if (nPaperScaleType == 0)
         {
@@ -658,7 +658,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// </summary>
     internal void GetOrientedPaperSize(WordNativeDoc pNativeDoc, int pZoom, out double pWidth, out double pHeight)
     {
-        Word._Document oDoc = pNativeDoc.WordDocument();
+        Word._Document oDoc = pNativeDoc.WordDocument;
         Word.PageSetup poPageSetup;
         if (pZoom >= 1 && pZoom <= oDoc.Sections.Count && oDoc.Sections.Count != 1)
         {
@@ -703,7 +703,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
 
         try
         {
-            oDoc = pNativeDoc.WordDocument();
+            oDoc = pNativeDoc.WordDocument;
             poPageSetup = oDoc.Sections.First.PageSetup;
             nHeight = poPageSetup.PageHeight;
             nWidth = poPageSetup.PageWidth;
@@ -773,7 +773,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
 
             colorSetting = 0;
 
-            oDoc = pNativeDoc.WordDocument();
+            oDoc = pNativeDoc.WordDocument;
             if (pZoom >= 1 &&
                 pZoom <= oDoc.Sections.Count &&
                 oDoc.Sections.Count != 1)
@@ -1001,7 +1001,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     {
         try
         {
-            Word._Document oDoc = pNativeDoc.WordDocument();
+            Word._Document oDoc = pNativeDoc.WordDocument;
             Word.PageSetup poPageSetup;
             if (pZoom >= 1 && pZoom <= oDoc.Sections.Count && oDoc.Sections.Count != 1)
             {

@@ -1,0 +1,10 @@
+using Xunit;
+
+public class SettingsTests
+{
+	[Fact]
+	public void Smoke()
+	{
+		Assert.True(true);
+	}
+}
