@@ -193,9 +193,10 @@ class PageHandler
                                     if (mySection.Number == i)
                                     {
 
-                                        for (int j = 1; mySection.HasPage(j); j++)
+                                        for (int j = 1; j <= mySection.CurrentPage.PageNumber; j++)
                                         {
-                                            names.Add("Page " + j.ToString() + " Sec " + i.ToString());
+                                            if (mySection.HasPage(j))
+                                                names.Add("Page " + j.ToString() + " Sec " + i.ToString());
                                         }
 
                                     }
