@@ -51,6 +51,7 @@ namespace Microsoft.Office.Interop.Word
 		internal List<Document> m_aDocuments = new List<Document>();
 		internal Document m_oActive;
 		internal Range m_oSelection;
+		internal int m_iNewDocuments;
 		private Options m_oOptions = new Options();
 		private Dialogs m_oDialogs;
 
@@ -178,7 +179,7 @@ namespace Microsoft.Office.Interop.Word
 		/// </summary>
 		public Document Add()
 		{
-			string sName = "Document" + (m_oApp.m_aDocuments.Count + 1).ToString();
+			string sName = "Document" + (++m_oApp.m_iNewDocuments).ToString();
 			Document oDoc = new Document(m_oApp, sName, sName);
 			XmlDocument oXml = new XmlDocument();
 			oXml.LoadXml("<document><section><p/></section></document>");

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Windows.Forms;
+using Microsoft.Office.Interop.Word;
 using Microsoft.Win32;
 using Mirilix.Utilities.GUI;
 using Xunit;
@@ -52,5 +55,37 @@ public class PluginTests
 		TextBox oPlain = new TextBox { Text = "wide" };
 		m_oHost.Plugin.OnTextFormat(oPlain);
 		Assert.Equal("0", oPlain.Text);
+	}
+
+	[Fact]
+	public void WordEventsReachTheHostThroughThePlugin()
+	{
+		m_oHost.CloseAll();
+		WordNativeDoc oDoc = m_oHost.Open("report.xml");
+		oDoc.WordDocument.Application.Documents.Add();
+		((Document) oDoc.WordDocument).Save();
+		string sLog = File.ReadAllText(Host.LogFile);
+		Assert.Contains("Document opened: " + Host.Data("report.xml"), sLog);
+		Assert.Contains("Document opened: Document1", sLog);
+		Assert.Contains("Document saved: " + Host.Data("report.xml"), sLog);
+	}
+
+	[Fact]
+	public void ConvertStopsWithoutDocumentOnProtectionAndAtTheLicenceCheck()
+	{
+		m_oHost.CloseAll();
+		Assert.False(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
+
+		m_oHost.Open("protected.xml");
+		bool bResult = true;
+		Assert.Equal("Pushbutton PDF", Host.Answer(() => bResult = m_oHost.Plugin.ConvertToPDF(IntPtr.Zero)));
+		Assert.False(bResult);
+		Assert.Contains("MSG_ERR_PROTECTED_DOCUMENT", File.ReadAllText(Host.LogFile));
+
+		WordNativeDoc oDoc = m_oHost.Open("report.xml");
+		Assert.Same(oDoc, m_oHost.Plugin.GetActiveDoc());
+		Assert.True(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
+		Assert.False(File.Exists(Host.Data("report.pdf")));
+		Assert.Contains("Not registered", File.ReadAllText(Host.LogFile));
 	}
 }
