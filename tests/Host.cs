@@ -75,7 +75,7 @@ public class Host : IDisposable
 		{
 			foreach (Form oForm in System.Windows.Forms.Application.OpenForms)
 			{
-				if (oForm.Modal)
+				if (oForm.Modal && !(oForm is Mirilix.Utilities.GUI.FormProgress))
 				{
 					sCaption = oForm.Text;
 					oForm.Close();
@@ -90,6 +90,7 @@ public class Host : IDisposable
 		}
 		finally
 		{
+			oTimer.Stop();
 			oTimer.Dispose();
 		}
 		return sCaption;
