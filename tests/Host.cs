@@ -101,6 +101,7 @@ public class Host : IDisposable
 		CloseAll();
 		foreach (KeyValuePair<string, object> oKey in m_htKeys)
 		{
+			Flush(Registry.CurrentUser.OpenSubKey(oKey.Key));
 			Registry.CurrentUser.DeleteSubKeyTree(oKey.Key, false);
 			if (oKey.Value != null)
 				Put(Registry.CurrentUser, oKey.Key, (object[]) oKey.Value);
@@ -136,6 +137,21 @@ public class Host : IDisposable
 			foreach (string sName in pKey.GetSubKeyNames())
 				htKeys[sName] = Take(pKey.OpenSubKey(sName));
 			return new object[] { htValues, htKeys };
+		}
+	}
+
+	/// <summary>
+	/// Writes out what Mono's registry still holds for a key tree, so that nothing comes back after it is deleted.
+	/// </summary>
+	private static void Flush(RegistryKey pKey)
+	{
+		if (pKey == null)
+			return;
+		using (pKey)
+		{
+			foreach (string sName in pKey.GetSubKeyNames())
+				Flush(pKey.OpenSubKey(sName));
+			pKey.Flush();
 		}
 	}
 
