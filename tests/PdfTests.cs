@@ -55,6 +55,19 @@ public class PdfTests : IDisposable
 	}
 
 	/// <summary>
+	/// The host's batch conversion of all pages of pDoc into pPdf.
+	/// </summary>
+	internal static string[] Plot(WordNativeDoc pDoc, string pPdf, XmlTextWriter pXw, out string pText)
+	{
+		AConversionSettings oSettings = pDoc.OwnerPlugin.GlobalConversionSettings;
+		string[] aNames = (string[]) pDoc.FilterSheets("All Pages").ToArray(typeof(string));
+		PubDoc oPub = new PubDoc();
+		Assert.Equal(AddToPubDocResultEnu.Success, pDoc.PlotLayoutToPubDoc(oPub, aNames, oSettings.GetJobOptsCopy(), true, false, pXw, pPdf));
+		Assert.Equal(pbSaveAsResultEnu.Success, oPub.SaveAs(IntPtr.Zero, pDoc.OwnerPlugin.ProductCodes, pPdf, oSettings.AppName));
+		return Pages(pPdf, out pText);
+	}
+
+	/// <summary>
 	/// The Convert button's plotting of pNames into a PDF, through the progress form.
 	/// </summary>
 	private string[] Convert(string[] pNames, out string pText)
@@ -78,20 +91,18 @@ public class PdfTests : IDisposable
 		object oWord = m_oHost.Word;
 		Assert.True(oDoc.OpenDoc(ref oWord, Host.Data("report.xml")));
 		ArrayList aNames = oDoc.FilterSheets("All Pages");
-		PubDoc oPub = new PubDoc();
 		StringWriter oXml = new StringWriter();
 		XmlTextWriter oXw = new XmlTextWriter(oXml);
 		oXw.WriteStartElement("Drawings");
-		Assert.Equal(AddToPubDocResultEnu.Success, oDoc.PlotLayoutToPubDoc(oPub, (string[]) aNames.ToArray(typeof(string)), Settings.GetJobOptsCopy(), true, false, oXw, m_sPdf));
+		string sText;
+		string[] aPages = Plot(oDoc, m_sPdf, oXw, out sText);
 		oXw.WriteEndElement();
-		Assert.Equal(pbSaveAsResultEnu.Success, oPub.SaveAs(IntPtr.Zero, m_oHost.Plugin.ProductCodes, m_sPdf, Settings.AppName));
 		Assert.True(oDoc.CloseDoc(false));
 		m_oHost.Plugin.QuitApp();
 		Assert.Equal(0, m_oHost.Word.Documents.Count);
 
 		// pages in order at their sizes: the blank page 4 comes before the odd-page landscape section
-		string sText;
-		Assert.Equal(new[] { "612x792", "612x792", "612x792", "612x792", "792x612" }, Pages(m_sPdf, out sText));
+		Assert.Equal(new[] { "612x792", "612x792", "612x792", "612x792", "792x612" }, aPages);
 		Assert.Equal(new[] { "Page 1 Sec 1", "Page 2 Sec 1", "Page 3 Sec 1", "Page 1 Sec 2" }, aNames.ToArray());
 		Assert.Equal(5, Regex.Matches(oXml.ToString(), "<DrawingInfo>").Count);
 		Assert.Contains("<SheetName>Page+4+Sec+1</SheetName><SheetView /><Width>8.5</Width><Height>11.0</Height>", oXml.ToString());
