@@ -166,3 +166,26 @@ public class Host : IDisposable
 		}
 	}
 }
+
+/// <summary>
+/// A test that starts with no document open, the default settings and no global page setups, and a PDF path of its own.
+/// </summary>
+public abstract class HostTest : IDisposable
+{
+	protected readonly Host m_oHost;
+	protected readonly string m_sPdf = Path.Combine(Path.GetTempPath(), "mirevia-test-" + Guid.NewGuid().ToString("N") + ".pdf");
+
+	protected HostTest(Host pHost)
+	{
+		m_oHost = pHost;
+		m_oHost.CloseAll();
+		Registry.CurrentUser.DeleteSubKeyTree(@"Software\Mirilix Software", false);
+		m_oHost.Plugin.GlobalConversionSettings.Reload();
+		File.Delete(Host.GlobalsFile);
+	}
+
+	public void Dispose()
+	{
+		File.Delete(m_sPdf);
+	}
+}

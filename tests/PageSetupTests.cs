@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Word;
-using Microsoft.Win32;
 using Mirilix.SDK;
 using Xunit;
 
@@ -10,23 +9,10 @@ using Xunit;
 /// Page setups as the host's page setup dialog applies them, and their use behind the licence check.
 /// </summary>
 [Collection("Host")]
-public class PageSetupTests : IDisposable
+public class PageSetupTests : HostTest
 {
-	private readonly Host m_oHost;
-	private readonly string m_sPdf = Path.Combine(Path.GetTempPath(), "mirevia-test-" + Guid.NewGuid().ToString("N") + ".pdf");
-
-	public PageSetupTests(Host pHost)
+	public PageSetupTests(Host pHost) : base(pHost)
 	{
-		m_oHost = pHost;
-		m_oHost.CloseAll();
-		Registry.CurrentUser.DeleteSubKeyTree(@"Software\Mirilix Software", false);
-		m_oHost.Plugin.GlobalConversionSettings.Reload();
-		File.Delete(Host.GlobalsFile);
-	}
-
-	public void Dispose()
-	{
-		File.Delete(m_sPdf);
 	}
 
 	/// <summary>
@@ -96,7 +82,7 @@ public class PageSetupTests : IDisposable
 		m_oHost.CloseAll();
 		oDoc = m_oHost.Open("report.xml");
 		Assert.True(oDoc.PageSetup.InitalizeGlobal(oDoc, "Tabloid"));
-		((WordPageSetup) oDoc.PageSetup).SetCurrentPageSetup(oDoc);
+		Assert.True(oDoc.PageSetup.Apply(oDoc));
 		WordPageSetup oNext = new WordPageSetup();
 		Assert.True(oNext.Initialize(oDoc));
 		Assert.Equal(pbPageSetupTypeEnu.E_PBPSTYPE_GLOBAL, oNext.PageSetupType);

@@ -7,7 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
-using Microsoft.Win32;
 using Mirilix.SDK;
 using Mirilix.Utilities.GUI;
 using Xunit;
@@ -16,23 +15,10 @@ using Xunit;
 /// The jobs behind the licence check: each test calls what the code behind PushbuttonPub.ShowRegister calls.
 /// </summary>
 [Collection("Host")]
-public class PdfTests : IDisposable
+public class PdfTests : HostTest
 {
-	private readonly Host m_oHost;
-	private readonly string m_sPdf = Path.Combine(Path.GetTempPath(), "mirevia-test-" + Guid.NewGuid().ToString("N") + ".pdf");
-
-	public PdfTests(Host pHost)
+	public PdfTests(Host pHost) : base(pHost)
 	{
-		m_oHost = pHost;
-		m_oHost.CloseAll();
-		Registry.CurrentUser.DeleteSubKeyTree(@"Software\Mirilix Software", false);
-		Settings.Reload();
-	}
-
-	public void Dispose()
-	{
-		File.Delete(m_sPdf);
-		m_oHost.Plugin.GlobalConversionSettings.Reload();
 	}
 
 	private AConversionSettings Settings { get { return m_oHost.Plugin.GlobalConversionSettings; } }
