@@ -84,6 +84,10 @@ public class PluginTests
 
 		WordNativeDoc oDoc = m_oHost.Open("report.xml");
 		Assert.Same(oDoc, m_oHost.Plugin.GetActiveDoc());
+		// locked while the host runs a batch
+		m_oHost.Plugin.SetBatchEnabled();
+		Assert.False(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
+		m_oHost.Plugin.ResetBatchEnabled();
 		Assert.True(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
 		Assert.False(File.Exists(Host.Data("report.pdf")));
 		Assert.Contains("Not registered", File.ReadAllText(Host.LogFile));
