@@ -108,7 +108,8 @@ namespace Mirilix.SDK
 				oStart.RedirectStandardError = true;
 				using (Process oGs = Process.Start(oStart))
 				{
-					string sOut = oGs.StandardOutput.ReadToEndAsync().Result + oGs.StandardError.ReadToEnd();
+					System.Threading.Tasks.Task<string> oErrors = oGs.StandardError.ReadToEndAsync();
+					string sOut = oGs.StandardOutput.ReadToEnd() + oErrors.Result;
 					oGs.WaitForExit();
 					ConverterErrorDescription = sOut.Trim();
 					return oGs.ExitCode == 0 ? pbSaveAsResultEnu.Success : pbSaveAsResultEnu.ConversionFailed;
