@@ -518,7 +518,7 @@ namespace Microsoft.Office.Interop.Word
 					if (!oItem.IsBreak)
 						iLine++;
 					else if (iItem + 1 < m_aItems.Count && m_aItems[iItem + 1].Section == s)
-						iLine = iLines;
+						iLine = iLines; // a page break, not the section's last item (its section break): the page is full
 				}
 			}
 		}
