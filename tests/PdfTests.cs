@@ -81,6 +81,13 @@ public class PdfTests : HostTest
 		XmlTextWriter oXw = new XmlTextWriter(oXml);
 		oXw.WriteStartElement("Drawings");
 		string sText;
+
+		// a section whose page setup can't be read fails the job instead of leaving its pages out
+		Directory.CreateDirectory(Path.GetDirectoryName(Host.GlobalsFile));
+		File.WriteAllText(Host.GlobalsFile, "<damaged");
+		Assert.Equal(AddToPubDocResultEnu.PageSetupFails, oDoc.PlotLayoutToPubDoc(new PubDoc(), (string[]) aNames.ToArray(typeof(string)), m_oHost.Plugin.GlobalConversionSettings.GetJobOptsCopy(), true, false, null, m_sPdf));
+		File.Delete(Host.GlobalsFile);
+
 		string[] aPages = Plot(oDoc, m_sPdf, oXw, out sText);
 		oXw.WriteEndElement();
 		Assert.True(oDoc.CloseDoc(false));

@@ -364,7 +364,9 @@ public class WordNativeDoc : ANativeDoc
 						return AddToPubDocResultEnu.Aborted;
 				}
 				
-				PlotSection(pubDoc, iSection, oRanges, pJobOptions.Copy(), pSilent, pPlotByView, pXw);
+				AddToPubDocResultEnu eResult = PlotSection(pubDoc, iSection, oRanges, pJobOptions.Copy(), pSilent, pPlotByView, pXw);
+				if (eResult != AddToPubDocResultEnu.Success)
+					return eResult;
 				
 				if (pXw != null)
 				{
