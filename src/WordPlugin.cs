@@ -20,7 +20,6 @@ using Mirilix.Utilities.GUI;
 
 public class WordPlugin : APlugin
 {
-    // Fields
 	private Microsoft.Office.Interop.Word.Application m_oApp;
 	private PubDoc m_oDocument;
 	private XmlTextWriter m_oXw;
@@ -29,9 +28,8 @@ public class WordPlugin : APlugin
 	private ArrayList page_position;
 	private static BBMsgBox s_oBbMsgBox;
 	private IProgressCallback m_oPCB;
-	private int poruch;
+	private int m_iPlotResult;
 
-	// Methods
 	public WordPlugin(int[] pProductCodes) : base(pProductCodes)
 	{
 		PushbuttonPub.log.Open("PbPlusWord.log", BrandManager.SubProductWord + " v" + PushbuttonPub.GetVersion() + " dll:" + this.Version(), PushbuttonPub.GetSerialNumber(this.ProductCodes));
@@ -51,22 +49,22 @@ public class WordPlugin : APlugin
 
 	internal int GetSectionPageNumber(int pPos)
 	{
-		int num;
+		int iPageNumber;
 		if (pPos > 0 && pPos <= this.page_position.Count)
 		{
-			num = (int) this.page_position[pPos - 1];
+			iPageNumber = (int) this.page_position[pPos - 1];
 		}
 		else
 		{
-			num = -1;
+			iPageNumber = -1;
 		}
-		return num;
+		return iPageNumber;
 	}
 
 	public override bool ConvertToPDF(IntPtr pHwnd)
 	{
-		bool flag = m_oGlobalConversionSettings.GetBool("PromptForFileName");
-		return this.ConvertToPDF(pHwnd, null, null, flag);
+		bool bPromptForFileName = m_oGlobalConversionSettings.GetBool("PromptForFileName");
+		return this.ConvertToPDF(pHwnd, null, null, bPromptForFileName);
 	}
 
 	public override bool ConvertToPDF(IntPtr pHwnd, XmlTextWriter pXw, string pOutputPath, bool pPromtFileName)
@@ -95,8 +93,8 @@ public class WordPlugin : APlugin
 				{
 					if (document != null)
 					{
-						_Document document2 = document.WordDocument;
-						WdViewType type = document2.ActiveWindow.View.Type;
+						_Document oWordDocument = document.WordDocument;
+						WdViewType type = oWordDocument.ActiveWindow.View.Type;
 						try
 						{
 							m_oDocument = new PubDoc();
@@ -109,26 +107,26 @@ public class WordPlugin : APlugin
 							}
 							string outputPath = "";
 							string fullName = document.FullName;
-							string str4 = document.Name;
-							str4 = Path.GetFileNameWithoutExtension(str4);
-							outputPath = Path.GetDirectoryName(fullName) + @"\" + str4 + ".pdf";
+							string sBaseName = document.Name;
+							sBaseName = Path.GetFileNameWithoutExtension(sBaseName);
+							outputPath = Path.GetDirectoryName(fullName) + @"\" + sBaseName + ".pdf";
 							if ((pOutputPath != null) && (pOutputPath.Length > 0))
 							{
-								outputPath = pOutputPath + @"\" + str4 + ".pdf";
+								outputPath = pOutputPath + @"\" + sBaseName + ".pdf";
 							}
 							else
 							{
-								string str5 = this.m_oGlobalConversionSettings.GetString("UseLastFolder");
-								if (str5 != null)
+								string sUseLastFolder = this.m_oGlobalConversionSettings.GetString("UseLastFolder");
+								if (sUseLastFolder != null)
 								{
-									if (!(str5 == "1"))
+									if (!(sUseLastFolder == "1"))
 									{
-										if (str5 == "2")
+										if (sUseLastFolder == "2")
 										{
-											string str6 = this.m_oGlobalConversionSettings.GetString("ProjectsFolder");
-											if (str6.Length > 0)
+											string sProjectsFolder = this.m_oGlobalConversionSettings.GetString("ProjectsFolder");
+											if (sProjectsFolder.Length > 0)
 											{
-												outputPath = str6 + @"\" + str4 + ".pdf";
+												outputPath = sProjectsFolder + @"\" + sBaseName + ".pdf";
 											}
 										}
 									}
@@ -137,7 +135,7 @@ public class WordPlugin : APlugin
 										string path = this.m_oGlobalConversionSettings.GetString("LastFolder");
 										if (path.Length > 0)
 										{
-											outputPath = path + @"\" + str4 + ".pdf";
+											outputPath = path + @"\" + sBaseName + ".pdf";
 										}
 									}
 								}
@@ -183,14 +181,14 @@ public class WordPlugin : APlugin
 								this.m_sFilePath = outputPath;
 								base.OnSaveAsBeginStub(outputPath);
 								PushbuttonPub.log.Log(null, "PLUGIN STARTING OUTPUT FILE: " + outputPath);
-								document2.ActiveWindow.View.Type = WdViewType.wdPrintView;
+								oWordDocument.ActiveWindow.View.Type = WdViewType.wdPrintView;
 								FormProgress progress = FormProgress.ProgressShow(new WinWrapper(pHwnd), new WaitCallback(this.ProcessPlotSheets), Resources.ProgressPlotMessage);
 								if (progress.Result < 0)
 								{
 									PushbuttonPub.log.Err(null, "PlotLayoutToPubDoc Failure Code: " + progress.Result.ToString(), null);
 									return false;
 								}
-								else if (progress.Result == 1)
+								else if (progress.Result == (int) AddToPubDocResultEnu.Aborted)
 								{
 									PushbuttonPub.log.Log("", "User Cancelled");
 									return false;
@@ -198,20 +196,19 @@ public class WordPlugin : APlugin
 								else
 								{
 									base.OnSaveAsNotifyStub(this.m_oDocument);
-									pbSaveAsResultEnu enu = this.m_oDocument.SaveAs(pHwnd, this.ProductCodes, outputPath, this.m_oGlobalConversionSettings.AppName);
-									if ((int) enu == -16)
+									pbSaveAsResultEnu eResult = this.m_oDocument.SaveAs(pHwnd, this.ProductCodes, outputPath, this.m_oGlobalConversionSettings.AppName);
+									if (eResult == pbSaveAsResultEnu.UserCancelled)
 									{
 										PushbuttonPub.log.Log("", "User Cancelled");
 									}
-									else if ((int) enu == -12)
+									else if (eResult == pbSaveAsResultEnu.ReaderNotInstalled)
 									{
 										PushbuttonPub.log.Err(null, "Reader Not Installed", null);
 										this.ShowMessage("MSG_ERR_READER_NOT_INSTALLED", Path.GetExtension(outputPath));
 									}
-									else if ((int) enu < 0)
+									else if ((int) eResult < 0)
 									{
-										Lager oLog = PushbuttonPub.log;
-										oLog.Err(null, "ERROR SAVING OUTPUT FILE: " + ((int) enu).ToString() + " : " + enu.ToString() + ", " + this.m_oDocument.ConverterErrorDescription, null);
+										PushbuttonPub.log.Err(null, "ERROR SAVING OUTPUT FILE: " + ((int) eResult).ToString() + " : " + eResult.ToString() + ", " + this.m_oDocument.ConverterErrorDescription, null);
 										if (this.ShowMessage("MSG_ERR_UNKNOWN_ERROR", BrandManager.ErrorUnknown) == DialogResult.Yes)
 										{
 											PushbuttonPub.log.Show("");
@@ -229,7 +226,7 @@ public class WordPlugin : APlugin
 						}
 						finally
 						{
-							document2.ActiveWindow.View.Type = type;
+							oWordDocument.ActiveWindow.View.Type = type;
 						}
 					}
 					else
@@ -280,11 +277,11 @@ public class WordPlugin : APlugin
 		ANativeDoc docByName = null;
 		try
 		{
-			_Document activeDocument = ((_Application) m_oApp).ActiveDocument;
+			_Document activeDocument = m_oApp.ActiveDocument;
 			if (activeDocument != null)
 			{
-				string str = WordNativeDoc.GetDocumentLabel(activeDocument);
-				docByName = base.GetDocByName(str);
+				string sLabel = WordNativeDoc.GetDocumentLabel(activeDocument);
+				docByName = base.GetDocByName(sLabel);
 				if (docByName == null)
 				{
 					docByName = this.CreateNativeDoc();
@@ -308,14 +305,14 @@ public class WordPlugin : APlugin
 
     public override string GetHelpFile()
 	{
-		string str = "";
+		string sHelpFile = "";
 		RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Mirilix Software\Pushbutton PDF\Office");
 		if (key != null)
 		{
-			str = (string) key.GetValue("HelpFile");
+			sHelpFile = (string) key.GetValue("HelpFile");
 			key.Close();
 		}
-		return str;
+		return sHelpFile;
 	}
 
 	public override bool InitializeNoApp()
@@ -397,19 +394,18 @@ public class WordPlugin : APlugin
 
 	public override string Version()
 	{
-		string str = Resources.NoVersionMessage;
+		string sVersion = Resources.NoVersionMessage;
 		try
 		{
 			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			str = executingAssembly.GetName().Version.ToString();
+			sVersion = executingAssembly.GetName().Version.ToString();
 		}
 		catch (Exception)
 		{
 		}
-		return str;
+		return sVersion;
 	}
 
-	// Properties
 	public override ArrayList BatchSupportedWhatToPlot
 	{
 		get
@@ -434,9 +430,9 @@ public class WordPlugin : APlugin
 			PushbuttonTextBox box = (PushbuttonTextBox) sender;
 			try
 			{
-				double num = double.Parse(box.Text);
-				box.Text = num.ToString();
-				box.Data = num;
+				double dValue = double.Parse(box.Text);
+				box.Text = dValue.ToString();
+				box.Data = dValue;
 				return;
 			}
 			catch (Exception)
@@ -495,7 +491,7 @@ public class WordPlugin : APlugin
 	{
 		try
 		{
-			base.OnDocOpenStub(((_Document) Doc).FullName);
+			base.OnDocOpenStub(Doc.FullName);
 		}
 		catch (Exception exception)
 		{
@@ -507,7 +503,7 @@ public class WordPlugin : APlugin
 	{
 		try
 		{
-			base.OnDocOpenStub(((_Document) Doc).FullName);
+			base.OnDocOpenStub(Doc.FullName);
 		}
 		catch (Exception exception)
 		{
@@ -517,7 +513,7 @@ public class WordPlugin : APlugin
 
 	internal void HandleDocSave(Microsoft.Office.Interop.Word.Document Doc, ref bool SaveAsUI, ref bool Cancel)
 	{
-		base.OnDocSaveStub(((_Document) Doc).FullName);
+		base.OnDocSaveStub(Doc.FullName);
 	}
 
 	public override bool VisibleGetPoint
@@ -552,7 +548,7 @@ public class WordPlugin : APlugin
 		}
 		catch (Exception exception)
 		{
-			pcb.Result = 1;
+			pcb.Result = (int) AddToPubDocResultEnu.Aborted;
 			PushbuttonPub.log.Err("BbWordPdf.WordPlugin.DoProcessPlotSheets", null, exception);
 		}
 		finally
@@ -571,27 +567,27 @@ public class WordPlugin : APlugin
 			WordNativeDoc document = (WordNativeDoc) pNativeDoc;
 			PageHandler pages = new PageHandler(document);
 			pages.BuildSections();
-			string[] strArray = null;
+			string[] asPageNames = null;
 			int iWhat = this.GlobalConversionSettings.GetInt("WhatToPlot");
 			switch (iWhat)
 			{
-				case 0:
-					strArray = new string[] { document.CurrentSheetName };
+				case (int) WhatToPlotEnu.Current:
+					asPageNames = new string[] { document.CurrentSheetName };
 					break;
 
-				case 1:
-					strArray = pages.GetPageNames();
+				case (int) WhatToPlotEnu.All:
+					asPageNames = pages.GetPageNames();
 					break;
 
-				case 2:
+				case (int) WhatToPlotEnu.Range:
 					{
-						string str = this.GlobalConversionSettings.GetString("PlotPages");
-						bool flag = this.GlobalConversionSettings.GetBool("UseAbsolutePages");
-						strArray = pages.ExpandRange(str, flag);
+						string sPlotPages = this.GlobalConversionSettings.GetString("PlotPages");
+						bool bUseAbsolutePages = this.GlobalConversionSettings.GetBool("UseAbsolutePages");
+						asPageNames = pages.ExpandRange(sPlotPages, bUseAbsolutePages);
 						break;
 					}
 			}
-			return strArray;
+			return asPageNames;
 		}
 		return null;
 	}
@@ -601,14 +597,13 @@ public class WordPlugin : APlugin
 		WordNativeDoc activeDoc = (WordNativeDoc) this.GetActiveDoc();
 
 		string[] plotLayoutList = GetPlotLayoutList(activeDoc);
-		int num = (int) activeDoc.PlotSheets(m_oDocument, plotLayoutList, m_oOpts.Copy(), false, false, m_oXw, m_sFilePath, m_oPCB);
-		this.poruch = num;
+		this.m_iPlotResult = (int) activeDoc.PlotSheets(m_oDocument, plotLayoutList, m_oOpts.Copy(), false, false, m_oXw, m_sFilePath, m_oPCB);
 	}
 
 	internal int RunPlotOnUiThread(IProgressCallback pcb)
 	{
 		this.m_oPCB = pcb;
 		((Form) this.m_oPCB).Invoke(new MethodInvoker(this.DoProcessPlotSheets));
-		return this.poruch;
+		return this.m_iPlotResult;
 	}
 }
