@@ -27,7 +27,7 @@ public class WordNativeDoc : ANativeDoc
 	private bool bInitalized = false;
 	private ArrayList _Bookmarks;
 	// #452
-	private int iCurrentDocPage;
+	private int iCurrentDocSection;
 
 	#endregion
 
@@ -47,7 +47,7 @@ public class WordNativeDoc : ANativeDoc
 		
 		_Bookmarks = new ArrayList();
 
-		iCurrentDocPage = -1;
+		iCurrentDocSection = -1;
 	}
 
 	#endregion
@@ -167,10 +167,10 @@ public class WordNativeDoc : ANativeDoc
 
 	public override String GetSheetName(Int32 pSheetNum)
 	{
-		PageHandler oWorksheets = new PageHandler(this);
-		oWorksheets.BuildSections();
+		PageHandler oSheets = new PageHandler(this);
+		oSheets.BuildSections();
 		
-		return oWorksheets.PageName(pSheetNum);
+		return oSheets.PageName(pSheetNum);
 	}
 
 	public override bool Initialize(Object pWordDoc)
@@ -326,8 +326,8 @@ public class WordNativeDoc : ANativeDoc
 			oSheets.BuildSections();
 			
 			// page ranges grouped by printer page size
-			Hashtable htWords = oSheets.SetPagesToPlot(pSheetNames);
-			ArrayList alSortedKeys = new ArrayList(htWords.Keys);
+			Hashtable htRanges = oSheets.SetPagesToPlot(pSheetNames);
+			ArrayList alSortedKeys = new ArrayList(htRanges.Keys);
 			alSortedKeys.Sort();
 			
 			int iInc = 80 / (alSortedKeys.Count + 1);
@@ -354,7 +354,7 @@ public class WordNativeDoc : ANativeDoc
 			
 			foreach (int iSection in alSortedKeys)
 			{
-				PageRangeResult oRanges = (PageRangeResult) htWords[iSection];
+				PageRangeResult oRanges = (PageRangeResult) htRanges[iSection];
 				
 				if (pCallback != null)
 				{
@@ -370,7 +370,7 @@ public class WordNativeDoc : ANativeDoc
 				
 				if (pXw != null)
 				{
-					foreach (string pSheetName in oRanges.PageNames)
+					foreach (string sSheetName in oRanges.PageNames)
 					{
 						// #397 - special characters in sheet name break Revu parser
 						pXw.WriteStartElement("DrawingInfo");
@@ -378,7 +378,7 @@ public class WordNativeDoc : ANativeDoc
 						pXw.WriteString(System.Web.HttpUtility.UrlEncode(System.IO.Path.GetFileName(pOutFile)));
 						pXw.WriteEndElement();
 						pXw.WriteStartElement("SheetName");
-						pXw.WriteString(System.Web.HttpUtility.UrlEncode(pSheetName));
+						pXw.WriteString(System.Web.HttpUtility.UrlEncode(sSheetName));
 						pXw.WriteEndElement();
 						pXw.WriteStartElement("SheetView");
 						pXw.WriteString(System.Web.HttpUtility.UrlEncode(""));
@@ -434,12 +434,11 @@ public class WordNativeDoc : ANativeDoc
 				TransferHyperlinks(pubDoc);
 			
 			// page stubs are expected on the outfile indices
-			int iTemp = -pSheetNames.Length + 1;
-			pubDoc.PageOffset = iTemp;
+			pubDoc.PageOffset = -pSheetNames.Length + 1;
 			foreach (string sSheetName in pSheetNames)
 			{
 				// #452
-				iCurrentDocPage = oSheets.FindSectionOfPage(sSheetName);
+				iCurrentDocSection = oSheets.FindSectionOfPage(sSheetName);
 				m_oPlugin.OnAddPageStub(pubDoc, sSheetName, pSilent);
 				pubDoc.PageOffset += 1;
 			}
@@ -1091,7 +1090,7 @@ public class WordNativeDoc : ANativeDoc
 							else
 							{
 								x1 = Math.Max(fLeftMargin, iMaxX - iY) / 72.0;
-								y1 = (iMinY - (double)(iMinY - iMaxY) * ((double)pageIdx / (double) (iPageCnt -1)))/ 72.0;
+								y1 = (iMinY - (iMinY - iMaxY) * ((double)pageIdx / (iPageCnt -1)))/ 72.0;
 								x2 = (fPageWidth - fRightMargin)/72.0;
 								y2 = y1 - iHeight/72.0;
 							}
@@ -1171,8 +1170,7 @@ public class WordNativeDoc : ANativeDoc
 				string sName = (string)oPropType.InvokeMember("Name", BindingFlags.GetProperty, null, oCustProp, null);
 				if ((sName != null) && (sName != "") && (sValue != null) && (sValue != ""))
 				{
-					string sPropName = sName;
-					pubDoc.AddCustomInfo(sPropName, sValue);
+					pubDoc.AddCustomInfo(sName, sValue);
 				}
 			}
 			catch (Exception)
@@ -1185,15 +1183,15 @@ public class WordNativeDoc : ANativeDoc
 	{
 		try
 		{
-			object objTemp = mdDocument.BuiltInDocumentProperties;
-			Type objTempType = objTemp.GetType();
-			object objCmprData = objTempType.InvokeMember("Item", BindingFlags.GetProperty, null, objTemp, new Object[]{WdBuiltInProperty.wdPropertyAuthor});
-			Type objCmprDataType = objCmprData.GetType();
-			string sAuthor = (string)objCmprDataType.InvokeMember("Value", BindingFlags.GetProperty, null, objCmprData, null);
+			object objProperties = mdDocument.BuiltInDocumentProperties;
+			Type objPropertiesType = objProperties.GetType();
+			object objProperty = objPropertiesType.InvokeMember("Item", BindingFlags.GetProperty, null, objProperties, new Object[]{WdBuiltInProperty.wdPropertyAuthor});
+			Type objPropertyType = objProperty.GetType();
+			string sAuthor = (string)objPropertyType.InvokeMember("Value", BindingFlags.GetProperty, null, objProperty, null);
 			
-			objCmprData = objTempType.InvokeMember("Item", BindingFlags.GetProperty, null, objTemp, new Object[]{WdBuiltInProperty.wdPropertyTitle});
-			objCmprDataType = objCmprData.GetType();
-			string sTitle = (string)objCmprDataType.InvokeMember("Value", BindingFlags.GetProperty, null, objCmprData, null);
+			objProperty = objPropertiesType.InvokeMember("Item", BindingFlags.GetProperty, null, objProperties, new Object[]{WdBuiltInProperty.wdPropertyTitle});
+			objPropertyType = objProperty.GetType();
+			string sTitle = (string)objPropertyType.InvokeMember("Value", BindingFlags.GetProperty, null, objProperty, null);
 			if (sTitle == null || sTitle.Length == 0)
 				sTitle = FullName;
 			
@@ -1220,11 +1218,11 @@ public class WordNativeDoc : ANativeDoc
 	{
 		get
 		{
-			object objTempProperty = mdDocument.BuiltInDocumentProperties;
-			Type objTempType = objTempProperty.GetType();
-			object objCmpData = objTempType.InvokeMember("Item", BindingFlags.GetProperty, null, objTempProperty, new Object[]{WdBuiltInProperty.wdPropertyPages});
-			Type objCompType = objCmpData.GetType();
-			string sPagecount = objCompType.InvokeMember("Value", BindingFlags.GetProperty, null, objCmpData, new object[]{}).ToString();
+			object objProperties = mdDocument.BuiltInDocumentProperties;
+			Type objPropertiesType = objProperties.GetType();
+			object objProperty = objPropertiesType.InvokeMember("Item", BindingFlags.GetProperty, null, objProperties, new Object[]{WdBuiltInProperty.wdPropertyPages});
+			Type objPropertyType = objProperty.GetType();
+			string sPagecount = objPropertyType.InvokeMember("Value", BindingFlags.GetProperty, null, objProperty, new object[]{}).ToString();
 			int iPagecount = Convert.ToInt32(sPagecount);
 			return iPagecount;
 		}
@@ -1251,10 +1249,10 @@ public class WordNativeDoc : ANativeDoc
 		
 		if (pRange !=null)
 			oPageSetup = pRange.PageSetup;
-		else if (this.iCurrentDocPage < 0)
+		else if (this.iCurrentDocSection < 0)
 			oPageSetup = mdDocument.PageSetup;
 		else
-			oPageSetup = mdDocument.Sections[this.iCurrentDocPage].PageSetup;
+			oPageSetup = mdDocument.Sections[this.iCurrentDocSection].PageSetup;
 
 		double dPageWidth;
 		try
@@ -1357,7 +1355,7 @@ public class WordNativeDoc : ANativeDoc
 		double dScaledWidth = oWordPageSetup.GetDouble("PaperWidth");
 		double dScaledHeight = oWordPageSetup.GetDouble("PaperHeight");
 		int iOrientation = oWordPageSetup.GetInt("PageOrientation");
-		if (iOrientation == 1)  // Landscape vs. Portrait
+		if (iOrientation == (int) WdOrientation.wdOrientLandscape)  // Landscape vs. Portrait
 		{
 			double dT = dScaledWidth;
 			dScaledWidth = dScaledHeight;
@@ -1440,9 +1438,9 @@ public class WordNativeDoc : ANativeDoc
 			case "" :
 			case "All Pages by Name" :
 			case "All Pages" :
-				PageHandler oWorksheets = new PageHandler(this);
-				oWorksheets.BuildSections();
-				String[] sSheetNames = oWorksheets.GetPageNames();
+				PageHandler oSheets = new PageHandler(this);
+				oSheets.BuildSections();
+				String[] sSheetNames = oSheets.GetPageNames();
 				alSheets.AddRange(sSheetNames);
 				break;
     
