@@ -494,8 +494,8 @@ public class WordNativeDoc : ANativeDoc
 			WordPageSetup oRevisedPageSetup =(WordPageSetup) PageSetup;
 			WordPageSetup oModelPageSetup = new WordPageSetup();
 			
-			oRevisedPageSetup.WriteDefaultSetupType(pPageRangeHashKey);
-			oModelPageSetup.WriteDefaultSetupType(pPageRangeHashKey);
+			oRevisedPageSetup.WriteCurrentSection(pPageRangeHashKey);
+			oModelPageSetup.WriteCurrentSection(pPageRangeHashKey);
 			try
 			{
 			

@@ -8,36 +8,36 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
 {
     private ArrayList mMedias;
     private RegistryKey m_oPlotSettingsKey;
-    private bool m_bCustom2BuildEnabled;
+    private bool m_bPageSetupTypeGiven;
     private int m_iNativeOrientation;
     private int m_iNativePaperSize;
     private float m_fNativePageWidth;
     private float m_fNativePageHeight;
-    private int m_iCurrentZoom;
+    private int m_iCurrentSection;
 
     /// <summary>
     /// Constructor
     /// </summary>
     public WordPageSetup()
     {
-        m_bCustom2BuildEnabled = false;
+        m_bPageSetupTypeGiven = false;
         m_oPlotSettingsKey = null;
         m_fNativePageHeight = 0;
         m_fNativePageWidth = 0;
-        m_iCurrentZoom = 1;
+        m_iCurrentSection = 1;
         mMedias = null;
     }
 
     #region Properties
 
-    internal int ReadDefaultSetupType()
+    internal int ReadCurrentSection()
     {
-        return m_iCurrentZoom;
+        return m_iCurrentSection;
     }
 
-    internal void WriteDefaultSetupType(int value)
+    internal void WriteCurrentSection(int pSection)
     {
-        m_iCurrentZoom = value;
+        m_iCurrentSection = pSection;
     }
 
     public override string NativePageSetupName
@@ -98,7 +98,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
             m_bIsInitialed = false;
             LoadGlobalPageSetups(pNativeDoc);
             wordDoc = (WordNativeDoc)pNativeDoc;
-            if (!m_bCustom2BuildEnabled)
+            if (!m_bPageSetupTypeGiven)
             {
                 LoadCurrentPageSetup(wordDoc);
             }
@@ -136,7 +136,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
             {
                 // Load page setup information from the original source page setup
                 case pbPageSetupTypeEnu.E_PBPSTYPE_ORIGINAL:
-                    m_bIsInitialed = ReadNativePageSetup(wordDoc, m_iCurrentZoom);
+                    m_bIsInitialed = ReadNativePageSetup(wordDoc, m_iCurrentSection);
                     Set("UsePageSetup", "0");
                     break;
 
@@ -200,7 +200,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     public override bool Initialize(ANativeDoc pNativeDoc, pbPageSetupTypeEnu pPageSetupTypeEnu)
     {
         m_epbPageSetupType = pPageSetupTypeEnu;
-        m_bCustom2BuildEnabled = true;
+        m_bPageSetupTypeGiven = true;
         m_bIsInitialed = Initialize(pNativeDoc) && m_epbPageSetupType == pPageSetupTypeEnu;
         return m_bIsInitialed;
     }
@@ -327,7 +327,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
             }
             else
             {
-                return ReadNativePageSetup(pNativeDoc, m_iCurrentZoom);
+                return ReadNativePageSetup(pNativeDoc, m_iCurrentSection);
             }
             return true;
         }
@@ -347,7 +347,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// <summary>
     /// Load Current Printer Page Setup into the plugin!
     /// </summary>
-    internal bool ReadNativePageSetup(WordNativeDoc pNativeDoc, int pZoom)
+    internal bool ReadNativePageSetup(WordNativeDoc pNativeDoc, int pSection)
     {
         bool bUsingStandardMargins;
         string strTop, strBottom, strLeft, strRight, strGutter;
@@ -361,12 +361,12 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
         try
         {
             oDoc = pNativeDoc.WordDocument;
-            if (pZoom >= 1 &&
-                pZoom <= oDoc.Sections.Count &&
+            if (pSection >= 1 &&
+                pSection <= oDoc.Sections.Count &&
                 oDoc.Sections.Count != 1)
             {
                 // Per Section Page layout
-                poPageSetup = oDoc.Sections[pZoom].PageSetup;
+                poPageSetup = oDoc.Sections[pSection].PageSetup;
             }
             else
             {
@@ -605,7 +605,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// <summary>
     /// Check whether the selected paper size differs from the document's page size
     /// </summary>
-    internal bool IsPageSizeChanged(WordNativeDoc pNativeDoc, int pZoom)
+    internal bool IsPageSizeChanged(WordNativeDoc pNativeDoc, int pSection)
     {
         Word._Document oDoc = pNativeDoc.WordDocument;
         int nPaperScaleType = GetInt("PaperScaleType");
@@ -656,14 +656,14 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// <summary>
     /// Get the selected paper size turned to the orientation of the section
     /// </summary>
-    internal void GetOrientedPaperSize(WordNativeDoc pNativeDoc, int pZoom, out double pWidth, out double pHeight)
+    internal void GetOrientedPaperSize(WordNativeDoc pNativeDoc, int pSection, out double pWidth, out double pHeight)
     {
         Word._Document oDoc = pNativeDoc.WordDocument;
         Word.PageSetup poPageSetup;
-        if (pZoom >= 1 && pZoom <= oDoc.Sections.Count && oDoc.Sections.Count != 1)
+        if (pSection >= 1 && pSection <= oDoc.Sections.Count && oDoc.Sections.Count != 1)
         {
             // Per Section Page layout
-            poPageSetup = oDoc.Sections[pZoom].PageSetup;
+            poPageSetup = oDoc.Sections[pSection].PageSetup;
         }
         else
         {
@@ -745,7 +745,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// <summary>
     /// Apply the page settings to the document and the printer
     /// </summary>
-    public int SaveNativePageSetup(WordNativeDoc pNativeDoc, int pZoom, bool use2BuildSettings, double pmWidth, JobOpts pPoJobOpts)
+    public int SaveNativePageSetup(WordNativeDoc pNativeDoc, int pSection, bool pSilent, double pmWidth, JobOpts pPoJobOpts)
     {
         double nValue;
         double nWidth, nHeight;
@@ -774,12 +774,12 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
             colorSetting = 0;
 
             oDoc = pNativeDoc.WordDocument;
-            if (pZoom >= 1 &&
-                pZoom <= oDoc.Sections.Count &&
+            if (pSection >= 1 &&
+                pSection <= oDoc.Sections.Count &&
                 oDoc.Sections.Count != 1)
             {
                 // Per Section Page layout
-                poPageSetup = oDoc.Sections[pZoom].PageSetup;
+                poPageSetup = oDoc.Sections[pSection].PageSetup;
             }
             else
             {
@@ -854,13 +854,13 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
                     if (pageWidth > pageHeight)
                     {
                         // Word isn't reporting the right values.
-                        nHeight = (double)pageWidth;
-                        nWidth = (double)pageHeight;
+                        nHeight = pageWidth;
+                        nWidth = pageHeight;
                     }
                     else
                     {
-                        nHeight = (double)pageHeight;
-                        nWidth = (double)pageWidth;
+                        nHeight = pageHeight;
+                        nWidth = pageWidth;
                     }
 
                     if (eDocOrientation == Word.WdOrientation.wdOrientLandscape)
@@ -997,16 +997,16 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     /// <summary>
     /// Put back the page size and orientation read from the document
     /// </summary>
-    internal void RestoreNativePageSetup(WordNativeDoc pNativeDoc, int pZoom)
+    internal void RestoreNativePageSetup(WordNativeDoc pNativeDoc, int pSection)
     {
         try
         {
             Word._Document oDoc = pNativeDoc.WordDocument;
             Word.PageSetup poPageSetup;
-            if (pZoom >= 1 && pZoom <= oDoc.Sections.Count && oDoc.Sections.Count != 1)
+            if (pSection >= 1 && pSection <= oDoc.Sections.Count && oDoc.Sections.Count != 1)
             {
                 // Per Section Page layout
-                poPageSetup = oDoc.Sections[pZoom].PageSetup;
+                poPageSetup = oDoc.Sections[pSection].PageSetup;
             }
             else
             {
