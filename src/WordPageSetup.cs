@@ -266,7 +266,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
         try
         {
             // Setup Settings Storage Location
-            m_oPlotSettingsKey = Registry.CurrentUser.CreateSubKey("Software\\Example Vendor\\Pushbutton PDF\\Office\\Word");
+            m_oPlotSettingsKey = Registry.CurrentUser.CreateSubKey("Software\\Mirilix Software\\Pushbutton PDF\\Office\\Word");
             if (m_oPlotSettingsKey != null)
             {
                 // Load Page Setup

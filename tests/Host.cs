@@ -17,7 +17,7 @@ public class HostCollection : ICollectionFixture<Host>
 /// </summary>
 public class Host : IDisposable
 {
-	private static readonly string[] s_aKeys = { @"Software\Mirilix Software", @"Software\Example Vendor" };
+	private static readonly string[] s_aKeys = { @"Software\Mirilix Software" };
 	internal static readonly string LogFile = Path.Combine(Path.GetTempPath(), "PbPlusWord.log");
 	internal static readonly string SettingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Mirilix Software");
 	private Dictionary<string, object> m_htKeys = new Dictionary<string, object>();
