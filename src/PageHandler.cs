@@ -260,11 +260,11 @@ class PageHandler
             for (int x = 1; x <= sections; x++)
             {
                 Microsoft.Office.Interop.Word.Section sect = _Owner.WordDocument.Sections[x];
-                int start = this.GetEndOfSection(sect, false);
-                if (number <= start)
+                int absoluteEnd = this.GetEndOfSection(sect, false);
+                if (number <= absoluteEnd)
                 {
-                    int abs = this.GetEndOfSection(sect, true);
-                    relative = abs - (start - number);
+                    int numberedEnd = this.GetEndOfSection(sect, true);
+                    relative = numberedEnd - (absoluteEnd - number);
                     if (relative < 0)
                     {
                         PushbuttonPub.log.Debug("PbWord.PageHandler.AbsoluteToRelativePage()", "Problem with absolute page number " + number.ToString());
@@ -427,7 +427,7 @@ class PageHandler
             //The end page of the current section
             int endSectPage = -1;
             //Whether we just added a section from single to single
-            bool PageNumberEqualSectionNumber = false;
+            bool startsOnPreviousPage = false;
             startSectPage = GetStartOfSection(_Owner.WordDocument.Sections[1], true);
             //Iterate through all the sections in the word file (one based)
             for (int secNum = 1; secNum <= numSections; secNum++)
@@ -447,13 +447,12 @@ class PageHandler
                 //Get the end page number of the current section
                 endSectPage = GetEndOfSection(currentWordSection, true);
                 //Get the page index method of the current section
-                Microsoft.Office.Interop.Word.WdSectionStart temp = WdSectionStart.wdSectionNewPage;
+                Microsoft.Office.Interop.Word.WdSectionStart currSectPageStart = WdSectionStart.wdSectionNewPage;
                 try
                 {
-                    temp = currentWordSection.PageSetup.SectionStart;
+                    currSectPageStart = currentWordSection.PageSetup.SectionStart;
                 }
                 catch { }
-                Microsoft.Office.Interop.Word.WdSectionStart currSectPageStart = temp;
                 switch (currSectPageStart)
                 {
                     //Word calls for a continuous or new column section
@@ -461,11 +460,11 @@ class PageHandler
                     case WdSectionStart.wdSectionNewColumn:
                         if (secNum > 1)
                         {
-                            AddSection(secNum - 1, PageNumberEqualSectionNumber, startSectPage, currPage, prevSectPageStart);
+                            AddSection(secNum - 1, startsOnPreviousPage, startSectPage, currPage, prevSectPageStart);
                             //The start page of the current section is the end page of the previous
                             startSectPage = currPage;
                             //The current section doesn't start on a new page
-                            PageNumberEqualSectionNumber = true;
+                            startsOnPreviousPage = true;
                         }
                         break;
                     //Word calls for a new page even, new page, or new page odd
@@ -474,16 +473,16 @@ class PageHandler
                     case WdSectionStart.wdSectionOddPage:
                         if (secNum > 1)
                         {
-                            AddSection(secNum - 1, PageNumberEqualSectionNumber, startSectPage, currPage, prevSectPageStart);
+                            AddSection(secNum - 1, startsOnPreviousPage, startSectPage, currPage, prevSectPageStart);
                             startSectPage = GetStartOfSection(_Owner.WordDocument.Sections[secNum], true);
                         }
-                        PageNumberEqualSectionNumber = false;
+                        startsOnPreviousPage = false;
                         break;
                 }
                 //Did we just get to the last section?
                 if (secNum == numSections)
                 {
-                    AddSection(secNum, PageNumberEqualSectionNumber, startSectPage, endSectPage, temp);
+                    AddSection(secNum, startsOnPreviousPage, startSectPage, endSectPage, currSectPageStart);
                 }
                 //The previous page is the current page
                 currPage = endSectPage;
@@ -512,9 +511,9 @@ class PageHandler
     /// Gets the page number at the end of the section.
     /// </summary>
     /// <param name="pSection">Section to get end of</param>
-    /// <param name="pStartOrEnd">Get the page number as numbered in the document (true) or the absolute page number (false)</param>
+    /// <param name="pAsNumbered">Get the page number as numbered in the document (true) or the absolute page number (false)</param>
     /// <returns>The page number at the end of the section</returns>
-    private int GetEndOfSection(Microsoft.Office.Interop.Word.Section pSection, bool pStartOrEnd)
+    private int GetEndOfSection(Microsoft.Office.Interop.Word.Section pSection, bool pAsNumbered)
     {
         try
         {
@@ -531,33 +530,33 @@ class PageHandler
             catch (Exception) {}
 
             //Get the very end of the section.
-            int sectionEnd = pSection.Range.End;
-            int start = 0;
-            if (sectionEnd > 1)
+            int rangeStart = pSection.Range.End;
+            int rangeEnd = 0;
+            if (rangeStart > 1)
             {
                 if (winWordVersion <= 10.0)
                 {
-                    start = sectionEnd - 1;
-                    sectionEnd -= 2;
+                    rangeEnd = rangeStart - 1;
+                    rangeStart -= 2;
                 }
                 else
                 {
-                    start = sectionEnd;
-                    sectionEnd = start - 1;
+                    rangeEnd = rangeStart;
+                    rangeStart = rangeEnd - 1;
                 }
 
             }
             else
             {
-                sectionEnd = 0;
-                start = sectionEnd + 1;
+                rangeStart = 0;
+                rangeEnd = rangeStart + 1;
             }
 
 
-            object startObj = sectionEnd;
-            object endObj = start;
+            object startObj = rangeStart;
+            object endObj = rangeEnd;
             int currentPage = 1;
-            if (pStartOrEnd)
+            if (pAsNumbered)
             {
                 currentPage = Convert.ToInt32(_Owner.WordDocument.Range(ref startObj, ref endObj).get_Information(WdInformation.wdActiveEndAdjustedPageNumber));
             }
@@ -579,9 +578,9 @@ class PageHandler
     /// Gets the page number at the start of the section.
     /// </summary>
     /// <param name="pSection">Get the start of the section</param>
-    /// <param name="pStartOrEnd">Get the page number as numbered in the document (true) or the absolute page number (false)</param>
+    /// <param name="pAsNumbered">Get the page number as numbered in the document (true) or the absolute page number (false)</param>
     /// <returns>The page number at the start of the section</returns>
-    private int GetStartOfSection(Microsoft.Office.Interop.Word.Section pSection, bool pStartOrEnd)
+    private int GetStartOfSection(Microsoft.Office.Interop.Word.Section pSection, bool pAsNumbered)
     {
         try
         {
@@ -600,7 +599,7 @@ class PageHandler
                 endObj = end;
                 rng = _Owner.WordDocument.Range(ref startObj, ref endObj);
             }
-            if (pStartOrEnd)
+            if (pAsNumbered)
             {
                 currentPage = Convert.ToInt32(rng.get_Information(WdInformation.wdActiveEndAdjustedPageNumber));
             }
@@ -634,11 +633,11 @@ class PageHandler
     /// Add the pages of a section.
     /// </summary>
     /// <param name="pSectNum">The number of the section to add</param>
-    /// <param name="pSingleSectionOrNot">Whether this section may start on the same page as the previous section</param>
+    /// <param name="pStartsOnPreviousPage">Whether this section may start on the same page as the previous section</param>
     /// <param name="pStart">The start page of the section</param>
     /// <param name="pEnd">The end page of the section</param>
     /// <param name="pSectionStart">How the section starts</param>
-    private void AddSection(int pSectNum, bool pSingleSectionOrNot, int pStart, int pEnd, Microsoft.Office.Interop.Word.WdSectionStart pSectionStart)
+    private void AddSection(int pSectNum, bool pStartsOnPreviousPage, int pStart, int pEnd, Microsoft.Office.Interop.Word.WdSectionStart pSectionStart)
     {
         try
         {
@@ -651,7 +650,7 @@ class PageHandler
             for (int i = pStart; i <= pEnd; i++)
             {
                 //The first page of this section is the last page of the previous section, so share it
-                if (pSingleSectionOrNot
+                if (pStartsOnPreviousPage
                     && i == pStart  // only applies if we are at the first page
                     && GetStartOfSection(_Owner.WordDocument.Sections[pSectNum], false) == GetEndOfSection(_Owner.WordDocument.Sections[pSectNum - 1], false))
                 {
