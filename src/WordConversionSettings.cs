@@ -70,7 +70,7 @@ public class WordConversionSettings : Mirilix.SDK.AConversionSettings
         }
         catch (System.Exception ex)
         {
-            Mirilix.SDK.PushbuttonPub.log.Err("PbWord.WordConversionSettings.Update()", (string)null, ex);
+            Mirilix.SDK.PushbuttonPub.log.Err("PbWord.WordConversionSettings.Update()", null, ex);
             return -1;
         }
         return 0;
@@ -84,7 +84,7 @@ public class WordConversionSettings : Mirilix.SDK.AConversionSettings
         }
         catch (System.Exception ex)
         {
-            Mirilix.SDK.PushbuttonPub.log.Err("PbWord.WordConversionSettings.Restore()", (string)null, ex);
+            Mirilix.SDK.PushbuttonPub.log.Err("PbWord.WordConversionSettings.Restore()", null, ex);
         }
     }
 
@@ -144,29 +144,29 @@ public class WordConversionSettings : Mirilix.SDK.AConversionSettings
 
     private void GetValFromReg(string key, object defVal)
     {
-        string ss = null;
+        string sValue = null;
         try
         {
-            ss = (string)rkey.GetValue(key, defVal);
+            sValue = (string)rkey.GetValue(key, defVal);
         }
         catch (System.Exception)
         {
-            ss = (string)defVal;
+            sValue = (string)defVal;
         }
-        if (ss != null)
+        if (sValue != null)
         {
-            Set(key, ss);
+            Set(key, sValue);
         }
     }
 
     private void SetValToReg(string key)
     {
-        string ss = GetString(key);
-        if (ss != null)
+        string sValue = GetString(key);
+        if (sValue != null)
         {
             try
             {
-                rkey.SetValue(key, ss);
+                rkey.SetValue(key, sValue);
             }
             catch (System.Exception)
             {
