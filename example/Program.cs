@@ -5,7 +5,7 @@ using Mirilix.SDK;
 
 /// <summary>
 /// Does the Pushbutton PDF host's part, and no more: starts Word (the stand-in), hands it to the plug-in
-/// as the host does when Word starts, opens the document named on the command line and presses Convert.
+/// as the host does when Word starts, opens the document named on the command line, presses Convert and quits Word.
 /// </summary>
 static class Program
 {
@@ -20,19 +20,26 @@ static class Program
 		WordPlugin oPlugin = new WordPlugin(new int[] { 1 });
 		oPlugin.Initialize(oWord);
 
-		object oFile = args[0];
-		object m = Type.Missing;
-		Document oDoc = oWord.Documents.Open(ref oFile, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m);
-		Console.WriteLine("Opened " + oDoc.FullName);
+		try
+		{
+			object oFile = args[0];
+			object m = Type.Missing;
+			Document oDoc = oWord.Documents.Open(ref oFile, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m, ref m);
+			Console.WriteLine("Opened " + oDoc.FullName);
 
-		bool bResult = oPlugin.ConvertToPDF(IntPtr.Zero);
-		string sPdf = Path.ChangeExtension(oDoc.FullName, ".pdf");
-		Console.WriteLine("Convert returned " + bResult);
-		if (File.Exists(sPdf))
-			Console.WriteLine("PDF: " + sPdf);
-		else if (bResult)
-			Console.WriteLine("No PDF was made: the licence check (PushbuttonPub.ShowRegister) refused.");
-		Console.WriteLine("Log: " + PushbuttonPub.log.FileName);
-		return bResult ? 0 : 1;
+			bool bResult = oPlugin.ConvertToPDF(IntPtr.Zero);
+			string sPdf = Path.ChangeExtension(oDoc.FullName, ".pdf");
+			Console.WriteLine("Convert returned " + bResult);
+			if (File.Exists(sPdf))
+				Console.WriteLine("PDF: " + sPdf);
+			else
+				Console.WriteLine("No PDF was made (this build's licence check, PushbuttonPub.ShowRegister, refuses); see the log.");
+			Console.WriteLine("Log: " + PushbuttonPub.log.FileName);
+			return bResult ? 0 : 1;
+		}
+		finally
+		{
+			oPlugin.QuitApp();
+		}
 	}
 }

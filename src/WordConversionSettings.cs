@@ -176,7 +176,7 @@ public class WordConversionSettings : Mirilix.SDK.AConversionSettings
 
     static public string ReadRegistryValue(string key, string defVal)
     { 
-        string ret = "";
+        string ret = defVal;
         RegistryKey rk = Registry.CurrentUser.OpenSubKey(REG_PATH);
         if (rk != null)
         {

@@ -220,6 +220,7 @@ public class WordPlugin : APlugin
 										PushbuttonPub.log.Log(null, "OUTPUT FILE SAVED");
 										this.m_oGlobalConversionSettings.SetString("LastFolder", Path.GetDirectoryName(outputPath));
 										this.m_oGlobalConversionSettings.Update();
+										return true;
 									}
 								}
 							}
@@ -235,7 +236,7 @@ public class WordPlugin : APlugin
 						return false;
 					}
 				}
-				return true;
+				return false;
 			}
 			catch (Exception exception)
 			{

@@ -20,6 +20,7 @@ public class PluginTests
 	public void ConversionSettingsComeFromTheRegistryAndGoBack()
 	{
 		Registry.CurrentUser.DeleteSubKeyTree(@"Software\Mirilix Software", false);
+		Assert.Equal("0", WordConversionSettings.ReadRegistryValue("ShowPapersizeWarning", "0"));
 		WordConversionSettings oSettings = new WordConversionSettings();
 		Assert.Equal("Contents", oSettings.GetString("BookmarksType"));
 		Assert.Equal(1, oSettings.GetInt("WhatToPlot"));
@@ -88,7 +89,7 @@ public class PluginTests
 		m_oHost.Plugin.SetBatchEnabled();
 		Assert.False(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
 		m_oHost.Plugin.ResetBatchEnabled();
-		Assert.True(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
+		Assert.False(m_oHost.Plugin.ConvertToPDF(IntPtr.Zero));
 		Assert.False(File.Exists(Host.Data("report.pdf")));
 		Assert.Contains("Not registered", File.ReadAllText(Host.LogFile));
 	}
