@@ -273,7 +273,7 @@ public class WordNativeDoc : ANativeDoc
 				((ArrayList) m_oPlugin.NativeDocList).Insert(0, this);
 			}
 		
-			bSuccess = true;
+			bSuccess = newWordDoc != null && bInitalized;
 	    }
 	    catch(Exception Ex)
 	    {
@@ -703,15 +703,6 @@ public class WordNativeDoc : ANativeDoc
 					
 					System.Windows.Forms.Application.DoEvents();	
 					
-					// #178 - reset the printer after Word has done its work
-					oPageSetup = mdDocument.Application.Dialogs[WdWordDialog.wdDialogFilePrintSetup];
-					oPageSetup.GetType().InvokeMember("Printer", BindingFlags.SetProperty,
-															 null, oPageSetup, new Object[] {sPrinterName});
-					oPageSetup.GetType().InvokeMember("DoNotSetAsSysDefault", BindingFlags.SetProperty,
-															 null, oPageSetup, new Object[] {true});
-					oPageSetup.GetType().InvokeMember("Execute", BindingFlags.InvokeMethod,
-															 null, oPageSetup, null);
-					
 					// ok, done with Word... lets add our new PS file to our pub doc
 					Int32 iRet = 0;
 
@@ -728,6 +719,17 @@ public class WordNativeDoc : ANativeDoc
 				{
 					PushbuttonPub.log.Err(null, null, pErr);
 					return iRetCode = AddToPubDocResultEnu.PlotFails;
+				}
+				finally
+				{
+					// #178 - reset the printer after Word has done its work
+					oPageSetup = mdDocument.Application.Dialogs[WdWordDialog.wdDialogFilePrintSetup];
+					oPageSetup.GetType().InvokeMember("Printer", BindingFlags.SetProperty,
+															 null, oPageSetup, new Object[] {sPrinterName});
+					oPageSetup.GetType().InvokeMember("DoNotSetAsSysDefault", BindingFlags.SetProperty,
+															 null, oPageSetup, new Object[] {true});
+					oPageSetup.GetType().InvokeMember("Execute", BindingFlags.InvokeMethod,
+															 null, oPageSetup, null);
 				}
 			}
 			catch (Exception pErr)
@@ -775,8 +777,8 @@ public class WordNativeDoc : ANativeDoc
 					
 					if (sStyle !=null && sStyle.Length > 8 && sStyle.Substring(0,7)=="Heading")
 					{
-						int iIndent = int.Parse(sStyle.Substring(8,1));
-						if (iIndent <= iMaxHeading)
+						int iIndent;
+						if (int.TryParse(sStyle.Substring(8,1), out iIndent) && iIndent <= iMaxHeading)
 						{
 							int iPage = Convert.ToInt32(oP.Range.get_Information(WdInformation.wdActiveEndPageNumber));
 							string sText = oP.Range.Text.Replace("\r", "").Replace("\n", "").Replace("\t", " ");
@@ -1166,7 +1168,7 @@ public class WordNativeDoc : ANativeDoc
 			{
 				object oCustProp = oType.InvokeMember("Item", BindingFlags.GetProperty, null, pDocumentProperties, new Object[] {(i+1)});
 				Type oPropType = oCustProp.GetType();
-				string sValue = (string)oPropType.InvokeMember("Value", BindingFlags.GetProperty, null, oCustProp, null); 
+				string sValue = Convert.ToString(oPropType.InvokeMember("Value", BindingFlags.GetProperty, null, oCustProp, null)); 
 				string sName = (string)oPropType.InvokeMember("Name", BindingFlags.GetProperty, null, oCustProp, null);
 				if ((sName != null) && (sName != "") && (sValue != null) && (sValue != ""))
 				{
