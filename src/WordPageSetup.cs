@@ -447,7 +447,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
             eGutterStyle = Word.WdGutterStyle.wdGutterPosLeft;
             try
             {
-                eGutterStyle = oDoc.PageSetup.GutterPos;
+                eGutterStyle = poPageSetup.GutterPos;
             }
             catch { ; }
 
@@ -603,7 +603,7 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
     }
 
     /// <summary>
-    /// Check whether the selected paper size differs from the document's page size
+    /// Check whether the selected paper size differs from the section's page size
     /// </summary>
     internal bool IsPageSizeChanged(WordNativeDoc pNativeDoc, int pSection)
     {
@@ -624,14 +624,15 @@ public class WordPageSetup : Mirilix.SDK.APageSetup
 
             double nDocWidth = 612.0;
             double nDocHeight = 792.0;
+            Word.PageSetup poPageSetup = pSection >= 1 && pSection <= oDoc.Sections.Count && oDoc.Sections.Count != 1 ? oDoc.Sections[pSection].PageSetup : oDoc.PageSetup;
             try
             {
-                nDocWidth = oDoc.PageSetup.PageWidth;
-                nDocHeight = oDoc.PageSetup.PageHeight;
+                nDocWidth = poPageSetup.PageWidth;
+                nDocHeight = poPageSetup.PageHeight;
             }
             catch { ; }
 
-            if (nWidth == nDocWidth && nHeight == nDocHeight)
+            if (Math.Abs(nWidth - nDocWidth) < 2 && Math.Abs(nHeight - nDocHeight) < 2)
             {
                 return false;
             }

@@ -42,6 +42,8 @@ public class PageSetupTests : HostTest
 	public void CustomPageSetupKeptWithTheDocumentSizesThePdf()
 	{
 		WordNativeDoc oDoc = m_oHost.Open("report.xml");
+		PageSetup oSecond = oDoc.WordDocument.Sections[2].PageSetup;
+		oSecond.GutterPos = WdGutterStyle.wdGutterPosTop;
 		Tabloid((WordPageSetup) oDoc.PageSetup, "1", "0");
 		Assert.True(oDoc.PageSetup.Apply(oDoc));
 
@@ -58,12 +60,21 @@ public class PageSetupTests : HostTest
 		Assert.Equal(114 * dScale, double.Parse(oRect.Groups[1].Value), 0);
 		Assert.Equal(708 * dScale + (1224 - 792 * dScale) / 2, double.Parse(oRect.Groups[2].Value), 0);
 		AssertOwnPageSetup(oDoc);
+		Assert.Equal(WdGutterStyle.wdGutterPosTop, oSecond.GutterPos);
 
 		// Word's own page set to the paper (the blank page keeps the size of its section, put back by then)
 		oDoc.PageSetup.Set("PaperScaleType", "1");
 		Assert.True(oDoc.PageSetup.Apply(oDoc));
 		Assert.Equal(new[] { "792x1224", "792x1224", "792x1224", "612x792", "792x1224" }, PdfTests.Plot(oDoc, m_sPdf, null, out sText));
 		AssertOwnPageSetup(oDoc);
+
+		// a Letter paper: the Legal section is scaled into it though the first section is already Letter
+		oSecond.PageWidth = 1008;
+		oDoc.PageSetup.Set("PaperWidth", "612");
+		oDoc.PageSetup.Set("PaperHeight", "792");
+		oDoc.PageSetup.Set("PaperScaleType", "0");
+		Assert.True(oDoc.PageSetup.Apply(oDoc));
+		Assert.Equal("792x612", PdfTests.Plot(oDoc, m_sPdf, null, out sText)[4]);
 	}
 
 	[Fact]
