@@ -71,10 +71,7 @@ namespace Mirilix.SDK
 
 		public void AddCustomInfo(string pName, string pValue)
 		{
-			StringBuilder oName = new StringBuilder();
-			foreach (char c in pName)
-				oName.Append(char.IsLetterOrDigit(c) && c < 128 ? c.ToString() : "#" + ((int) c).ToString("X2"));
-			Mark("[/{0} {1} /DOCINFO pdfmark", oName, Text(pValue));
+			Mark("[{0} cvn {1} /DOCINFO pdfmark", Text(pName), Text(pValue));
 		}
 
 		/// <summary>

@@ -112,7 +112,7 @@ public class PdfTests : HostTest
 		Assert.Matches(@"/Rect \[186 708 246 698\]\s*/Border \[0 0 0\]\s*/Dest \[20 0 R", sText);
 
 		// the properties, the number of pages among them
-		Assert.Matches(@"/Creator\(Pushbutton PDF [\d.]+\)\s*/Title\(Quarterly report\)\s*/Author\(R. Lane\)\s*/Client\(Acme\)\s*/Number\S*Pages\(5\)", sText);
+		Assert.Matches(@"/Creator\(Pushbutton PDF [\d.]+\)\s*/Title\(Quarterly report\)\s*/Author\(R. Lane\)\s*/Client\(Acme\)\s*/Number#20of#20Pages\(5\)", sText);
 	}
 
 	[Fact]
